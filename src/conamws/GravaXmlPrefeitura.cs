@@ -26,7 +26,7 @@ namespace nfsecomum
 
 						string diretorio = "";
 						try {
-								diretorio = Funcoes.FunGenericas.CarregaTagIntegrador_nfse(psCnpj, psTag).Trim();
+								diretorio = plugins.plugin_conamws.CarregaTagIntegrador_nfse(psCnpj, psTag).Trim();
 						} catch (Exception ex) {
 								Log.WriteLine("Erro na gravacao do XML da Prefeitura: erro na selecao do parametro do xml do Configurador: " + psTag + " - " + ex.Message);
 								return false;
@@ -47,7 +47,7 @@ namespace nfsecomum
 								}
 						}
 
-						string arqXml = diretorio + "\\" + psCnpj + "_" + psNumeroNota + ".xml";
+						string arqXml = Path.Combine(diretorio, psCnpj + "_" + psNumeroNota + ".xml");
 						try {
 								StreamWriter sw = new StreamWriter(arqXml);
 								sw.Write(psXml);

@@ -70,6 +70,7 @@ namespace plugins
 
             System.Net.ServicePointManager.Expect100Continue = false;
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             ws_nfe cli = new ws_nfe();
             Sdt_ProcessarpsOut retornoOriginal = new Sdt_ProcessarpsOut();
             cli.Url = url;
@@ -191,6 +192,7 @@ namespace plugins
 
                 System.Net.ServicePointManager.Expect100Continue = false;
                 System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+                System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
 
                 ws_nfe cli = new ws_nfe();
                 SDT_ConsultaNotasProtocoloOut retornoOriginal = new SDT_ConsultaNotasProtocoloOut();
@@ -379,6 +381,7 @@ namespace plugins
 
             System.Net.ServicePointManager.Expect100Continue = false;
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
 
             ws_nfe cli = new ws_nfe();
             Sdt_RetornoCancelaNFE retornoOriginal = new Sdt_RetornoCancelaNFE();
