@@ -8,7 +8,7 @@ namespace nfsecomum
 		/// </summary>
 		public static class Log
 		{
-				public const string ARQUIVO = "integrador_nfse.log";
+				private const string ARQUIVO = "integrador_nfse.log";
 
 				public static void WriteLine(string psLinha)
 				{
