@@ -1,10 +1,12 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using System.Xml.Linq;
 using nfse_conamws;
 using nfsecomum;
 using nfsetipos;
@@ -172,13 +174,16 @@ namespace testes
         [Fact]
         public void ConsultarLoteRps_situacao_4_guarda_o_xml_da_prefeitura()
         {
-            Envia(Lote(PastaTemporaria.CNPJ, Rps("7", 100, Tomador("44555666000199", "MG"))));
+            tcDeclaracaoPrestacaoServico rps = Rps("7", 100, Tomador("44555666000199", "MG"));
+            rps.InfDeclaracaoPrestacaoServico.Servico.Discriminacao = "Manutencao & reparo <urgente>";
+            Envia(Lote(PastaTemporaria.CNPJ, rps));
             string resposta = ConsultaLote(PastaTemporaria.CNPJ, "1");
 
             Assert.StartsWith("<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao>", resposta);
             Assert.Matches("<InfNfse><Numero>1</Numero><CodigoVerificacao>[0-9A-F]{8}</CodigoVerificacao><DataEmissao>\\d{4}-\\d\\d-\\d\\dT\\d\\d:\\d\\d:\\d\\d</DataEmissao>", resposta);
             Assert.Contains("<Uf>SP</Uf>", resposta);
             Assert.Contains("<Numero>7</Numero><Serie>A</Serie>", resposta);
+            Assert.Equal("Manutencao & reparo <urgente>", XDocument.Parse(resposta).Descendants(XName.Get("Discriminacao", "http://www.abrasf.org.br/nfse.xsd")).Single().Value);
             string codigo = Regex.Match(resposta, "<CodigoVerificacao>(.*?)</").Groups[1].Value;
             Assert.Contains("<CodVernf>" + codigo + "</CodVernf>", File.ReadAllText(Path.Combine("xml_consulta", PastaTemporaria.CNPJ + "_1.xml")));
 
@@ -219,11 +224,11 @@ namespace testes
         }
 
         [Fact]
-        public void CancelarNfse_de_nota_nunca_consultada_e_recusado()
+        public void CancelarNfse_de_nota_nunca_consultada_e_recusado_sem_chamar_a_prefeitura()
         {
             string resposta = Cancela("3");
 
-            Assert.StartsWith("<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>ID: 6</Mensagem>", resposta);
+            Assert.StartsWith("<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro ao ler conteúdo do arquivo de controle da nota.</Mensagem>", resposta);
             Assert.False(Directory.Exists("xml_cancelamento"));
         }
     }

@@ -255,7 +255,7 @@ namespace plugins
                     "<ValoresNfse><ValorLiquidoNfse>" + lista4[0].InnerText + "</ValorLiquidoNfse></ValoresNfse><EnderecoPrestadorServico /><OrgaoGerador><CodigoMunicipio>1234567</CodigoMunicipio><Uf>" + lista8[0].InnerText + "</Uf></OrgaoGerador>" + 
                     "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + lista2[0].InnerText + "</Numero>" +
                     "<Serie>" + lista3[0].InnerText + "</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + this.formataDataHora(lista[0].InnerText) + "</DataEmissao> <Status>1</Status></Rps><Competencia>" + this.formataDataHora(lista[0].InnerText) +
-                    "</Competencia> <Servico><Valores><ValorServicos>" + lista4[0].InnerText + "</ValorServicos></Valores><IssRetido>2</IssRetido><ItemListaServico>" + lista10[0].InnerText + "</ItemListaServico><Discriminacao>" + lista9[0].InnerText + "</Discriminacao><CodigoMunicipio>1234567</CodigoMunicipio><ExigibilidadeISS>2</ExigibilidadeISS></Servico><Prestador /><OptanteSimplesNacional>2</OptanteSimplesNacional><IncentivoFiscal>2</IncentivoFiscal></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
+                    "</Competencia> <Servico><Valores><ValorServicos>" + lista4[0].InnerText + "</ValorServicos></Valores><IssRetido>2</IssRetido><ItemListaServico>" + lista10[0].InnerText + "</ItemListaServico><Discriminacao>" + System.Security.SecurityElement.Escape(lista9[0].InnerText) + "</Discriminacao><CodigoMunicipio>1234567</CodigoMunicipio><ExigibilidadeISS>2</ExigibilidadeISS></Servico><Prestador /><OptanteSimplesNacional>2</OptanteSimplesNacional><IncentivoFiscal>2</IncentivoFiscal></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
 
                     string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + lista3[0].InnerText + "." + lista2[0].InnerText;
                     GravaRetornoConsultarLote(lista7[0].InnerText, lista2[0].InnerText, lista77[0].InnerText, this.formataDataHora(lista[0].InnerText), lista3[0].InnerText, chave, lista4[0].InnerText, false);
@@ -367,6 +367,11 @@ namespace plugins
              * Cancelamento BELTARO -> Cancelamento Prefeitura
              */
             Sdt_CancelaNFE loteOriginal = this.ConverteCancelarNfseEnvio(envio);
+            if (loteOriginal == null)
+            {
+                resposta = "<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><ListaMensagemRetorno><MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro ao ler conteúdo do arquivo de controle da nota.</Mensagem><Correcao>Verificar Log do integrador para identificar erro.</Correcao></MensagemRetorno></ListaMensagemRetorno></CancelarNfseResposta>";
+                return;
+            }
 
             //Metodos
             Stream xmlStream = new MemoryStream(512000);
