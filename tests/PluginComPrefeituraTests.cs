@@ -189,6 +189,7 @@ namespace testes
 
             string desconhecido = ConsultaLote(PastaTemporaria.CNPJ, "9");
             Assert.Contains("<Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>5</Codigo><Mensagem>Protocolo 9 nao encontrado</Mensagem>", desconhecido);
+            Assert.Contains("<CodVernf>" + codigo + "</CodVernf>", File.ReadAllText(Path.Combine("xml_consulta", PastaTemporaria.CNPJ + "_1.xml")));
         }
 
         [Fact]
@@ -220,6 +221,9 @@ namespace testes
             string resposta = Cancela("202600000000001");
 
             Assert.Contains("<CancelarNfseResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><RetCancelamento xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>1</Numero>", resposta);
+            Assert.Contains(">true</Retorno>", File.ReadAllText(Path.Combine("xml_cancelamento", PastaTemporaria.CNPJ + "_1_canc.xml")));
+
+            Assert.Contains("<Mensagem>ID: Nota 1 ja cancelada</Mensagem>", Cancela("202600000000001"));
             Assert.Contains(">true</Retorno>", File.ReadAllText(Path.Combine("xml_cancelamento", PastaTemporaria.CNPJ + "_1_canc.xml")));
         }
 

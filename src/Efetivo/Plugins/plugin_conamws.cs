@@ -169,6 +169,7 @@ namespace plugins
         public void BeltaroConsultarLoteRps(BeltaroConsultarLoteRpsEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             Log.WriteLine("plugin_conamws BeltaroConsultarLoteRps "+VERSAO);
+            gsNumeroNota = "";
 
             if (!envio.ConsultarLoteRpsEnvio.Protocolo.Contains("."))
             {
@@ -362,6 +363,7 @@ namespace plugins
         public void BeltaroCancelarNfse(BeltaroCancelarNfseEnvio envio, string url, X509Certificate2 certificado, ref string resposta)
         {
             Log.WriteLine("plugin_conamws BeltaroCancelarNfse "+VERSAO);
+            gsNumeroNota = "";
             /*
              * CONVERSÃO
              * Cancelamento BELTARO -> Cancelamento Prefeitura
