@@ -85,7 +85,7 @@ namespace plugins
             
             Log.WriteLine("RESPOSTA\r\n" + x);
 
-            string tmp;
+            string protocolo;
 
             XmlDocument xml2 = new XmlDocument();
             xml2.LoadXml(x);
@@ -109,7 +109,7 @@ namespace plugins
             {
                 Log.WriteLine("Nota processada com erros");
                 bool erroSemFalha = false;
-                string resposta2 = "";
+                string mensagens = "";
                 lista = xml2.GetElementsByTagName("Message", "*");
                 Log.WriteLine("Lista erros : " + lista.Count);
                 if (lista != null && lista.Count > 0)
@@ -133,22 +133,22 @@ namespace plugins
                                     erroSemFalha = true;
                             }
                         }
-                        resposta2 = resposta2 + "<MensagemRetorno><Codigo>" + Id + "</Codigo><Mensagem>" + Description + "</Mensagem></MensagemRetorno>";
+                        mensagens = mensagens + "<MensagemRetorno><Codigo>" + Id + "</Codigo><Mensagem>" + Description + "</Mensagem></MensagemRetorno>";
                         Log.WriteLine("lista de erros \r\n" + lista);
                     }
                 }
 
-                tmp = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
+                protocolo = envio.ComplementoRps[0].IdentificacaoRps.Serie + "." + envio.ComplementoRps[0].IdentificacaoRps.Numero;
 
 
                 resposta = "<EnviarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NumeroLote>" + envio.EnviarLoteRpsEnvio.LoteRps.NumeroLote + "</NumeroLote><DataRecebimento>" +
-                    envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</DataRecebimento><Protocolo>" + tmp + "</Protocolo></EnviarLoteRpsResposta>";
+                    envio.EnviarLoteRpsEnvio.LoteRps.ListaRps[0].InfDeclaracaoPrestacaoServico.Rps.DataEmissao.ToString("yyyy-MM-ddTHH:mm:ss") + "</DataRecebimento><Protocolo>" + protocolo + "</Protocolo></EnviarLoteRpsResposta>";
                 
 
-                string resposta3 = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + (erroSemFalha ? "<Situacao>2</Situacao>" : "<Situacao>3</Situacao>") +
-                    "<ListaMensagemRetorno>" + resposta2 + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
-                string chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + tmp;
-                GravaRetornoConsultaErro(resposta3, chave);
+                string respostaConsulta = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + (erroSemFalha ? "<Situacao>2</Situacao>" : "<Situacao>3</Situacao>") +
+                    "<ListaMensagemRetorno>" + mensagens + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                string chave = envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item + "." + protocolo;
+                GravaRetornoConsultaErro(respostaConsulta, chave);
             }
         }
 
@@ -223,8 +223,8 @@ namespace plugins
                     /*
                      * NumeroNFe
                      */
-                    XmlNodeList lista7 = xml2.GetElementsByTagName("NumNf", "*");
-                    XmlNodeList lista77 = xml2.GetElementsByTagName("CodVernf", "*");
+                    XmlNodeList listaNumNf = xml2.GetElementsByTagName("NumNf", "*");
+                    XmlNodeList listaCodVernf = xml2.GetElementsByTagName("CodVernf", "*");
 
                     /*
                      * DataEmissao
@@ -234,41 +234,41 @@ namespace plugins
                     /*
                      * IdentificacaoRps
                      */
-                    XmlNodeList lista2 = xml2.GetElementsByTagName("NumRps", "*");
-                    XmlNodeList lista3 = xml2.GetElementsByTagName("SerRps", "*");
+                    XmlNodeList listaNumRps = xml2.GetElementsByTagName("NumRps", "*");
+                    XmlNodeList listaSerRps = xml2.GetElementsByTagName("SerRps", "*");
 
                     /*
                      * TotalServico
                      */
-                    XmlNodeList lista4 = xml2.GetElementsByTagName("VlNFS", "*");
+                    XmlNodeList listaVlNFS = xml2.GetElementsByTagName("VlNFS", "*");
                     
-                    XmlNodeList lista8 = xml2.GetElementsByTagName("SiglaUFLocpre", "*");
+                    XmlNodeList listaSiglaUF = xml2.GetElementsByTagName("SiglaUFLocpre", "*");
                     
-                    XmlNodeList lista9 = xml2.GetElementsByTagName("DiscrSrv", "*");
-                    XmlNodeList lista10 = xml2.GetElementsByTagName("CodSrv", "*");
+                    XmlNodeList listaDiscrSrv = xml2.GetElementsByTagName("DiscrSrv", "*");
+                    XmlNodeList listaCodSrv = xml2.GetElementsByTagName("CodSrv", "*");
 
                     // Atribui valores para armazenar no xml de controle, na criação da nfse
                     
-                    gsNumeroNota = lista7[0].InnerText;
+                    gsNumeroNota = listaNumNf[0].InnerText;
 
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>4</Situacao>" +
-                    "<ListaNfse><CompNfse><Nfse versao=\"2.00\"><InfNfse><Numero>" + lista7[0].InnerText + "</Numero><CodigoVerificacao>" + lista77[0].InnerText + "</CodigoVerificacao><DataEmissao>" + this.formataDataHora(lista[0].InnerText) + "</DataEmissao>" +
-                    "<ValoresNfse><ValorLiquidoNfse>" + lista4[0].InnerText + "</ValorLiquidoNfse></ValoresNfse><EnderecoPrestadorServico /><OrgaoGerador><CodigoMunicipio>1234567</CodigoMunicipio><Uf>" + lista8[0].InnerText + "</Uf></OrgaoGerador>" + 
-                    "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + lista2[0].InnerText + "</Numero>" +
-                    "<Serie>" + lista3[0].InnerText + "</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + this.formataDataHora(lista[0].InnerText) + "</DataEmissao> <Status>1</Status></Rps><Competencia>" + this.formataDataHora(lista[0].InnerText) +
-                    "</Competencia> <Servico><Valores><ValorServicos>" + lista4[0].InnerText + "</ValorServicos></Valores><IssRetido>2</IssRetido><ItemListaServico>" + lista10[0].InnerText + "</ItemListaServico><Discriminacao>" + System.Security.SecurityElement.Escape(lista9[0].InnerText) + "</Discriminacao><CodigoMunicipio>1234567</CodigoMunicipio><ExigibilidadeISS>2</ExigibilidadeISS></Servico><Prestador /><OptanteSimplesNacional>2</OptanteSimplesNacional><IncentivoFiscal>2</IncentivoFiscal></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
+                    "<ListaNfse><CompNfse><Nfse versao=\"2.00\"><InfNfse><Numero>" + listaNumNf[0].InnerText + "</Numero><CodigoVerificacao>" + listaCodVernf[0].InnerText + "</CodigoVerificacao><DataEmissao>" + this.formataDataHora(lista[0].InnerText) + "</DataEmissao>" +
+                    "<ValoresNfse><ValorLiquidoNfse>" + listaVlNFS[0].InnerText + "</ValorLiquidoNfse></ValoresNfse><EnderecoPrestadorServico /><OrgaoGerador><CodigoMunicipio>1234567</CodigoMunicipio><Uf>" + listaSiglaUF[0].InnerText + "</Uf></OrgaoGerador>" + 
+                    "<DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + listaNumRps[0].InnerText + "</Numero>" +
+                    "<Serie>" + listaSerRps[0].InnerText + "</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + this.formataDataHora(lista[0].InnerText) + "</DataEmissao> <Status>1</Status></Rps><Competencia>" + this.formataDataHora(lista[0].InnerText) +
+                    "</Competencia> <Servico><Valores><ValorServicos>" + listaVlNFS[0].InnerText + "</ValorServicos></Valores><IssRetido>2</IssRetido><ItemListaServico>" + listaCodSrv[0].InnerText + "</ItemListaServico><Discriminacao>" + System.Security.SecurityElement.Escape(listaDiscrSrv[0].InnerText) + "</Discriminacao><CodigoMunicipio>1234567</CodigoMunicipio><ExigibilidadeISS>2</ExigibilidadeISS></Servico><Prestador /><OptanteSimplesNacional>2</OptanteSimplesNacional><IncentivoFiscal>2</IncentivoFiscal></InfDeclaracaoPrestacaoServico></DeclaracaoPrestacaoServico></InfNfse></Nfse></CompNfse></ListaNfse></ConsultarLoteRpsResposta>";
 
-                    string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + lista3[0].InnerText + "." + lista2[0].InnerText;
-                    GravaRetornoConsultarLote(lista7[0].InnerText, lista2[0].InnerText, lista77[0].InnerText, this.formataDataHora(lista[0].InnerText), lista3[0].InnerText, chave, lista4[0].InnerText, false);
+                    string chave = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + listaSerRps[0].InnerText + "." + listaNumRps[0].InnerText;
+                    GravaRetornoConsultarLote(listaNumNf[0].InnerText, listaNumRps[0].InnerText, listaCodVernf[0].InnerText, this.formataDataHora(lista[0].InnerText), listaSerRps[0].InnerText, chave, listaVlNFS[0].InnerText, false);
 
-                    string chaveCancelada = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + lista7[0].InnerText;
-                    GravaRetornoConsultarLote(lista7[0].InnerText, lista2[0].InnerText, lista77[0].InnerText, this.formataDataHora(lista[0].InnerText), lista3[0].InnerText, chaveCancelada, lista4[0].InnerText, true);
+                    string chaveCancelada = envio.ConsultarLoteRpsEnvio.Prestador.CpfCnpj.Item + "." + listaNumNf[0].InnerText;
+                    GravaRetornoConsultarLote(listaNumNf[0].InnerText, listaNumRps[0].InnerText, listaCodVernf[0].InnerText, this.formataDataHora(lista[0].InnerText), listaSerRps[0].InnerText, chaveCancelada, listaVlNFS[0].InnerText, true);
 
                 }
                 else
                 {
                     Log.WriteLine("RPS processado com erros");
-                    string resposta2 = "";
+                    string mensagens = "";
                     bool erroSemFalha = false;
                     lista = xml2.GetElementsByTagName("Message", "*");
                     Log.WriteLine("Lista erros : " + lista.Count);
@@ -298,12 +298,12 @@ namespace plugins
                                         erroSemFalha = true;
                                 }
                             }
-                            resposta2 = resposta2 + "<MensagemRetorno><Codigo>" + Id + "</Codigo><Mensagem>" + Description + "</Mensagem></MensagemRetorno>";
+                            mensagens = mensagens + "<MensagemRetorno><Codigo>" + Id + "</Codigo><Mensagem>" + Description + "</Mensagem></MensagemRetorno>";
                         }
                     }
 
                     resposta = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">" + (erroSemFalha ? "<Situacao>2</Situacao>" : "<Situacao>3</Situacao>") +
-                        "<ListaMensagemRetorno>" + resposta2 + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";  
+                        "<ListaMensagemRetorno>" + mensagens + "</ListaMensagemRetorno></ConsultarLoteRpsResposta>";  
                 }
 
                 
@@ -1036,7 +1036,7 @@ namespace plugins
             /*
              * NumeroNFe
              */
-            string teste = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
+            string numeroNfseInformado = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero;
             string cnpj = envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item;
             string time = DateTime.Now.ToString("yyyy-MM-ddTHH:mm:ss");
 
@@ -1044,10 +1044,10 @@ namespace plugins
             string numeroNFE = "";
             if (CarregaParamNumeroNotaPrefeitura(cnpj))
             {
-                numeroNFE = retornaNumeroNfse(teste);
+                numeroNFE = retornaNumeroNfse(numeroNfseInformado);
             }
             else
-                numeroNFE = teste;
+                numeroNFE = numeroNfseInformado;
 
             gsNumeroNota = numeroNFE;
 
