@@ -49,13 +49,11 @@ namespace plugins
         {
             Log.WriteLine("plugin_conamws BeltaroEnviarLoteRps "+VERSAO);
 
-            Sdt_ProcessarpsIn loteOriginal = null;
-
             /*
              * CONVERSÃO
              * lote BELTARO -> lote Conam
              */
-            loteOriginal = this.ConverteEnviarLoteRpsEnvio(envio);
+            Sdt_ProcessarpsIn loteOriginal = this.ConverteEnviarLoteRpsEnvio(envio);
 
             //Metodos
             Stream xmlStream = new MemoryStream(512000);
@@ -72,9 +70,8 @@ namespace plugins
             System.Net.ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
             System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
             ws_nfe cli = new ws_nfe();
-            Sdt_ProcessarpsOut retornoOriginal = new Sdt_ProcessarpsOut();
             cli.Url = url;
-            retornoOriginal = cli.PROCESSARPS(loteOriginal);
+            Sdt_ProcessarpsOut retornoOriginal = cli.PROCESSARPS(loteOriginal);
             xmlStream = new MemoryStream(512000);
             meuSerializaXml = new System.Xml.Serialization.XmlSerializer(typeof(Sdt_ProcessarpsOut));
             meuSerializaXml.Serialize(xmlStream, retornoOriginal);
@@ -196,10 +193,8 @@ namespace plugins
                 System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
 
                 ws_nfe cli = new ws_nfe();
-                SDT_ConsultaNotasProtocoloOut retornoOriginal = new SDT_ConsultaNotasProtocoloOut();
-
                 cli.Url = url;
-                retornoOriginal = cli.CONSULTANOTASPROTOCOLO(loteOriginal);
+                SDT_ConsultaNotasProtocoloOut retornoOriginal = cli.CONSULTANOTASPROTOCOLO(loteOriginal);
 
                 xmlStream = new MemoryStream(512000);
                 meuSerializaXml = new System.Xml.Serialization.XmlSerializer(typeof(SDT_ConsultaNotasProtocoloOut));
@@ -391,10 +386,8 @@ namespace plugins
             System.Net.ServicePointManager.ServerCertificateValidationCallback = ValidaCertificado;
 
             ws_nfe cli = new ws_nfe();
-            Sdt_RetornoCancelaNFE retornoOriginal = new Sdt_RetornoCancelaNFE();
-
             cli.Url = url;
-            retornoOriginal = cli.CANCELANOTAELETRONICA(loteOriginal);
+            Sdt_RetornoCancelaNFE retornoOriginal = cli.CANCELANOTAELETRONICA(loteOriginal);
             xmlStream = new MemoryStream(512000);
             meuSerializaXml = new System.Xml.Serialization.XmlSerializer(typeof(Sdt_RetornoCancelaNFE));
             meuSerializaXml.Serialize(xmlStream, retornoOriginal);
@@ -436,7 +429,6 @@ namespace plugins
 
                 x.LoadXml(respostaPref);
                 msgs = x.GetElementsByTagName("Retorno", "*");
-                lstMsg = x.GetElementsByTagName("Messages", "*");
 
                 if ((msgs != null) && msgs[0].InnerText.Trim().Equals("true"))
                 {
@@ -497,7 +489,7 @@ namespace plugins
             x.SDTRPS.Ano = competencia.ToString("dd/MM/yyyy").Substring(6, 4);
             x.SDTRPS.Mes = competencia.ToString("dd/MM/yyyy").Substring(3, 2);
 
-            x.SDTRPS.CPFCNPJ = original.LoteRps.CpfCnpj.Item.ToString();
+            x.SDTRPS.CPFCNPJ = original.LoteRps.CpfCnpj.Item;
 
             x.SDTRPS.DTIni = competencia.ToString("dd/MM/yyyy");
             x.SDTRPS.DTFin = competencia.ToString("dd/MM/yyyy");
@@ -535,7 +527,7 @@ namespace plugins
                 destino.DtEmi = rps.DataEmissao.ToString("dd/MM/yyyy");
                 destino.RetFonte = dec.Servico.IssRetido == 1 ? "SIM" : "NAO";
 
-                destino.CodSrv = (dec.Servico.ItemListaServico);
+                destino.CodSrv = dec.Servico.ItemListaServico;
                 destino.DiscrSrv = dec.Servico.Discriminacao;
 
                 destino.VlNFS = (valores.ValorServicos - (valores.DescontoIncondicionado + valores.DescontoCondicionado)).ToString("0.00", padraoBrasil);
@@ -567,7 +559,7 @@ namespace plugins
                 else
                 {
                     destino.VlIss = valores.ValorIss.ToString("0.00", padraoBrasil);
-                    destino.VlIssRet = ("0,00");
+                    destino.VlIssRet = "0,00";
                 }
                 //############################################ Fim do Sdt_ProcessarpsInSDTRPSReg20Item
 
@@ -634,9 +626,9 @@ namespace plugins
                                 destino.TipoLogtom = "RUA";
                             }
                         }
-                        destino.LogTom = (tomador.Endereco.Endereco);
+                        destino.LogTom = tomador.Endereco.Endereco;
                         destino.NumEndTom = tomador.Endereco.Numero;
-                        destino.ComplEndTom = (tomador.Endereco.Complemento);
+                        destino.ComplEndTom = tomador.Endereco.Complemento;
                         destino.BairroTom = tomador.Endereco.Bairro;
 
                         string municipioNome = "";
@@ -977,7 +969,7 @@ namespace plugins
 
             Log.WriteLine("VL:" + vlNF);
 
-            vlNF = (cancelamento == true ? vlNF : "");
+            vlNF = cancelamento ? vlNF : "";
 
             string resposta = "<ConsultarNfseRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><CompNfse><Nfse><InfNfse><Numero>" + numeronfse + "</Numero><CodigoVerificacao>" + codver + "</CodigoVerificacao><DataEmissao>" + dataefe
                 + "</DataEmissao><DeclaracaoPrestacaoServico><InfDeclaracaoPrestacaoServico><Rps><IdentificacaoRps><Numero>" + numerorps + "</Numero><Serie>" + serie + "</Serie><Tipo>1</Tipo></IdentificacaoRps><DataEmissao>" + dataefe + 
@@ -1010,7 +1002,7 @@ namespace plugins
             }
             catch
             {
-                return resposta = "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
+                return "<ConsultarLoteRpsResposta xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><Situacao>3</Situacao><ListaMensagemRetorno><MensagemRetorno><Codigo>99</Codigo><Mensagem>Arquivo " + chave + " não encontrado na pasta lotes!</Mensagem></MensagemRetorno></ListaMensagemRetorno></ConsultarLoteRpsResposta>";
             }
         }
 
@@ -1052,7 +1044,7 @@ namespace plugins
             gsNumeroNota = numeroNFE;
 
             string retCancelamento = "<RetCancelamento xmlns=\"http://www.abrasf.org.br/nfse.xsd\"><NfseCancelamento versao=\"2.01\"><Confirmacao><Pedido><InfPedidoCancelamento><IdentificacaoNfse><Numero>" + numeroNFE + "</Numero><CpfCnpj><Cnpj>" + cnpj + "</Cnpj></CpfCnpj><InscricaoMunicipal>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.InscricaoMunicipal + "</InscricaoMunicipal><CodigoMunicipio>" + envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CodigoMunicipio.ToString() + "</CodigoMunicipio></IdentificacaoNfse><CodigoCancelamento>2</CodigoCancelamento></InfPedidoCancelamento></Pedido><DataHora>" + time + "</DataHora></Confirmacao></NfseCancelamento></RetCancelamento>";
-            return (retCancelamento);
+            return retCancelamento;
         }
 
         /// <summary>
@@ -1082,7 +1074,7 @@ namespace plugins
                     }
                 }
             }
-            return ((result.Equals("s") ? true : false));
+            return result.Equals("s");
         }
 
         public static string retornaNumeroNfse(String numeroNfse)
